@@ -6,6 +6,7 @@ namespace Lite_XML_Tool.Tests {
     using Xunit;
 
     public class ProgramTests {
+        const string Original = "<r><e UID=\"a\">old</e></r>";
         readonly string dir = Directory.CreateTempSubdirectory().FullName;
 
         string Write(string name, string xml) {
@@ -16,11 +17,8 @@ namespace Lite_XML_Tool.Tests {
 
         // Starts the built program as a user does and returns what it printed.
         static string Run(params string[] args) {
-            ProcessStartInfo psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Lite_XML_Tool.dll"));
-            foreach (string arg in args) {
-                psi.ArgumentList.Add(arg);
-            }
+            ProcessStartInfo psi = new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "Lite_XML_Tool.dll"), .. args]);
+            psi.RedirectStandardOutput = true;
             using (Process p = Process.Start(psi)) {
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
@@ -46,7 +44,7 @@ namespace Lite_XML_Tool.Tests {
 
         [Fact]
         public void MalformedSource_LeavesTargetUnchanged() {
-            string target = Write("t.xml", "<r><e UID=\"a\">old</e></r>");
+            string target = Write("t.xml", Original);
             string source = Write("s.xml", "<r><x UID=\"a\">new</r>");
             string message = Assert.Throws<XmlException>(() => new XmlDocument().Load(source)).Message;
 
@@ -55,12 +53,12 @@ namespace Lite_XML_Tool.Tests {
             Assert.Contains(message, output);
             Assert.Contains("出错！跳过文件：" + target, output);
             Assert.Contains("文件转换失败！", output);
-            Assert.Equal("<r><e UID=\"a\">old</e></r>", File.ReadAllText(target));
+            Assert.Equal(Original, File.ReadAllText(target));
         }
 
         [Fact]
         public void MissingFile_ReportsOptionAndProcessesNothing() {
-            string target = Write("t.xml", "<r><e UID=\"a\">old</e></r>");
+            string target = Write("t.xml", Original);
             string source = Write("s.xml", "<r><x UID=\"a\">new</x></r>");
             string missing = Path.Combine(dir, "missing.xml");
 
@@ -71,7 +69,7 @@ namespace Lite_XML_Tool.Tests {
 
                 Assert.Contains(missing + Environment.NewLine + error, output);
                 Assert.DoesNotContain("正在处理", output);
-                Assert.Equal("<r><e UID=\"a\">old</e></r>", File.ReadAllText(target));
+                Assert.Equal(Original, File.ReadAllText(target));
             }
         }
     }
