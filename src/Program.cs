@@ -2,12 +2,13 @@ namespace Lite_XML_Tool {
     using System;
     using System.IO;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Xml;
 
     class Program {
         /// <summary>
         /// Copies entry contents from path2 into path1 by matching the ka attribute; returns false
-        /// only on malformed XML.
+        /// when a file can't be read, parsed or saved.
         /// </summary>
         static bool DA_trans_xml(string path1, string path2, string ka = "UID") {
             // 执行操作之前去除目标文件的“只读”属性。
@@ -54,7 +55,7 @@ namespace Lite_XML_Tool {
                 // Saving happens only after every match is copied, so a parse failure leaves the
                 // target file unchanged.
                 xmlSrc1.Save(path1);
-            } catch (XmlException e) {
+            } catch (Exception e) {
                 Console.WriteLine(e.Message);
                 Console.WriteLine("出错！跳过文件：{0:s}", path1);
                 return false;
@@ -69,12 +70,10 @@ namespace Lite_XML_Tool {
             for (int i = 0; i < args.Length; i++) {
                 switch(args[i]) {
                 case "-f1":
-                    // Reads the value after the switch without a bounds check, so the option must
-                    // not be the last argument.
-                    if (File.Exists(args[i + 1])) {
+                    if (File.Exists(args.ElementAtOrDefault(i + 1))) {
                         path1 = args[i + 1];
                     } else {
-                        Console.WriteLine(args[i + 1]);
+                        Console.WriteLine(args.ElementAtOrDefault(i + 1));
                         Console.WriteLine("参数 -f1 错误！");
                         // Skips processing but still honours the keypress prompt unless -s was
                         // given before this option.
@@ -83,10 +82,10 @@ namespace Lite_XML_Tool {
                     break;
                     
                 case "-f2":
-                    if (File.Exists(args[i + 1])) {
+                    if (File.Exists(args.ElementAtOrDefault(i + 1))) {
                         path2 = args[i + 1];
                     } else {
-                        Console.WriteLine(args[i + 1]);
+                        Console.WriteLine(args.ElementAtOrDefault(i + 1));
                         Console.WriteLine("参数 -f2 错误！");
                         goto endL1;
                     }
@@ -97,6 +96,11 @@ namespace Lite_XML_Tool {
                     break;
 
                 }
+            }
+
+            if (path1 == null || path2 == null) {
+                Console.WriteLine(path1 == null ? "参数 -f1 错误！" : "参数 -f2 错误！");
+                goto endL1;
             }
 
             if (!DA_trans_xml(path1, path2, "UID")) {

@@ -54,6 +54,11 @@ namespace Lite_XML_Tool.Tests {
             Assert.Contains("出错！跳过文件：" + target, output);
             Assert.Contains("文件转换失败！", output);
             Assert.Equal(Original, File.ReadAllText(target));
+
+            // A file that can't be opened fails the same way.
+            using (new FileStream(target, FileMode.Open, FileAccess.Read, FileShare.None)) {
+                Assert.Contains("文件转换失败！", Run("-f1", target, "-f2", Write("s2.xml", "<r/>"), "-s"));
+            }
         }
 
         [Fact]
@@ -63,11 +68,12 @@ namespace Lite_XML_Tool.Tests {
             string missing = Path.Combine(dir, "missing.xml");
 
             foreach ((string[] args, string error) in new[] {
-                    (new[] { "-s", "-f1", missing, "-f2", source }, "参数 -f1 错误！"),
-                    (new[] { "-s", "-f1", target, "-f2", missing }, "参数 -f2 错误！") }) {
+                    (new[] { "-s", "-f1", missing, "-f2", source }, missing + Environment.NewLine + "参数 -f1 错误！"),
+                    (new[] { "-s", "-f1", target, "-f2", missing }, missing + Environment.NewLine + "参数 -f2 错误！"),
+                    (new[] { "-s", "-f1", target }, "参数 -f2 错误！") }) {
                 string output = Run(args);
 
-                Assert.Contains(missing + Environment.NewLine + error, output);
+                Assert.Contains(error, output);
                 Assert.DoesNotContain("正在处理", output);
                 Assert.Equal(Original, File.ReadAllText(target));
             }
