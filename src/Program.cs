@@ -65,7 +65,7 @@ namespace Lite_XML_Tool {
         }
 
         static void Main(string[] args) {
-            bool flag1 = false;
+            bool silent = false;
             string path1 = null, path2 = null;
             for (int i = 0; i < args.Length; i++) {
                 switch(args[i]) {
@@ -92,7 +92,7 @@ namespace Lite_XML_Tool {
                     break;
 
                 case "-s":
-                    flag1 = true;
+                    silent = true;
                     break;
 
                 }
@@ -110,7 +110,7 @@ namespace Lite_XML_Tool {
             endL1:
 
             // 如果不使用简洁模式。
-            if (! flag1) {
+            if (! silent) {
                 Console.WriteLine("按任意键继续...");
                 Console.ReadKey(true);
             }
